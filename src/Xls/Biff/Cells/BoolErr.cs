@@ -1,6 +1,5 @@
 using System;
 
-using DataStreamParser.Cells;
 
 namespace DataStreamParser.Xls.Biff.Cells
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using DataStreamParser.Cells;
 
 namespace DataStreamParser.Xls.Biff.Cells
 {

@@ -1,6 +1,5 @@
 using System;
 
-using DataStreamParser.Cells;
 using DataStreamParser.Xls.Biff.Cells;
 
 namespace DataStreamParser.Xls.Biff.PTGs
