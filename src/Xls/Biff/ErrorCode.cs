@@ -19,7 +19,7 @@ namespace DataStreamParser.Xls.Biff
                 case 36:
                     return "#NUM!";
                 case 42:
-                    return "#N/A!";
+                    return "#N/A";
                 default:
                     return null;
             }

@@ -67,7 +67,7 @@ namespace DataStreamParser.Xls.Biff
                 if (formatIndex == 0x16 || (format != null && format.IsDate && format.IsTime))
                 {
                     double days = double.Parse(cellValue);
-                    cellValue = Date1904.AddDays(days).ToString();
+                    cellValue = Date1904.AddMilliseconds(Math.Round(days * 86400000)).ToString();
                 }
                 else
                 {
@@ -105,7 +105,7 @@ namespace DataStreamParser.Xls.Biff
                     if (isDate)
                     {
                         double days = double.Parse(cellValue);
-                        cellValue = Date1904.AddDays(days).ToShortDateString();
+                        cellValue = Date1904.AddMilliseconds(Math.Round(days * 86400000)).ToShortDateString();
                     }
                     else
                     {
@@ -130,7 +130,7 @@ namespace DataStreamParser.Xls.Biff
                         if (isDate)
                         {
                             double days = double.Parse(cellValue);
-                            cellValue = Date1904.AddDays(days).ToLongTimeString();
+                            cellValue = Date1904.AddMilliseconds(Math.Round(days * 86400000)).ToLongTimeString();
                         }
                     }
                 }

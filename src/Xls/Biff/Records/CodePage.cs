@@ -12,6 +12,7 @@ namespace DataStreamParser.Xls.Biff.Records
 		public CodePage(byte[] data, int offset, int size)
 			: base(data, offset, size)
 		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 			encoding = Encoding.GetEncoding(BitConverter.ToUInt16(data, offset));
 		}
 	}
