@@ -195,7 +195,7 @@ namespace DataStreamParser.Xlsx.OOXml.Read
                     var workbook = doc.SelectSingleNode(@"/*[local-name(.)='workbook']
 					/*[local-name(.)='workbookPr']");
 
-                    if (workbook != null && workbook.Attributes["date1904"] != null && workbook.Attributes["date1904"].Value == "1")
+                    if (workbook != null && workbook.Attributes["date1904"] != null && XmlConvert.ToBoolean(workbook.Attributes["date1904"].Value))
                     {
                         Use1904 = true;
                     }

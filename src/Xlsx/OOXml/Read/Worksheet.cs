@@ -114,7 +114,7 @@ var reader  =new XmlReaderNavigator(dr);                    XPathNodeIterator it
                                     // strings
                                     try
                                     {
-                                        if (t != null && t != "")
+                                        if (t != null && t != "" && t != "n")
                                         {
                                             if (t == "s")
                                             {
@@ -145,17 +145,17 @@ var reader  =new XmlReaderNavigator(dr);                    XPathNodeIterator it
                                             if (styleNumFmtId == 22 || (format != null && format.IsDate && format.IsTime))
                                             {
                                                 double res = double.Parse(val, enUS);
-                                                val = Date1904.AddDays(res).ToString();
+                                                val = Date1904.AddMilliseconds(Math.Round(res * 86400000)).ToString();
                                             }
                                             else if (styleNumFmtId == 14 || styleNumFmtId == 15 || styleNumFmtId == 16 || styleNumFmtId == 17 || (format != null && format.IsDate))
                                             {
                                                 double res = double.Parse(val, enUS);
-                                                val = Date1904.AddDays(res).ToShortDateString();
+                                                val = Date1904.AddMilliseconds(Math.Round(res * 86400000)).ToShortDateString();
                                             }
                                             else if (styleNumFmtId == 18 || styleNumFmtId == 19 || styleNumFmtId == 20 || styleNumFmtId == 21 || styleNumFmtId == 45 || styleNumFmtId == 46 || styleNumFmtId == 47 || (format != null && format.IsTime))
                                             {
                                                 double res = double.Parse(val, enUS);
-                                                val = Date1904.AddDays(res).ToLongTimeString();
+                                                val = Date1904.AddMilliseconds(Math.Round(res * 86400000)).ToLongTimeString();
                                             }
                                             else
                                             {
