@@ -1,11 +1,14 @@
 using System;
+using DataStreamParser.Common;
 using DataStreamParser.FixedWidth;
 using DataStreamParser.Xls;
+using DataStreamParser.Xlsx;
 
 namespace DataStreamParser.Example
 {
 	/// <summary>
-	/// Prints a file: as fixed-width text when column widths are given, else as an .xls workbook.
+	/// Prints a file: as fixed-width text when column widths are given, else as an .xlsx workbook
+	/// when its name ends in .xlsx, else as an .xls workbook.
 	/// Usage: example FILE [WIDTH...]
 	/// </summary>
 	public static class Program
@@ -28,7 +31,8 @@ namespace DataStreamParser.Example
 				}
 				return 0;
 			}
-			using (XlsReader reader = new XlsReader(args[0]))
+			bool xlsx = args[0].EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase);
+			using (SpreadsheetReader reader = xlsx ? new XlsxReader(args[0]) : new XlsReader(args[0]))
 			{
 				for (int sheet = 0; sheet < reader.SheetCount; sheet++)
 				{
