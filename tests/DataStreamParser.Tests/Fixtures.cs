@@ -17,6 +17,20 @@ namespace DataStreamParser.Tests
 			return System.IO.Path.Combine(AppContext.BaseDirectory, "data", name);
 		}
 
+		/// <summary>
+		/// Opens a test workbook, from its file or from a stream, with the reader its extension names.
+		/// </summary>
+		public static SpreadsheetReader Open(string name, bool fromStream = false)
+		{
+			if (fromStream && name.EndsWith(".xlsx"))
+				return new Xlsx.XlsxReader(File.OpenRead(Path(name)));
+			if (fromStream)
+				return new Xls.XlsReader(File.OpenRead(Path(name)));
+			if (name.EndsWith(".xlsx"))
+				return new Xlsx.XlsxReader(Path(name));
+			return new Xls.XlsReader(Path(name));
+		}
+
 		public static List<string[]> ReadAll(SpreadsheetReader reader)
 		{
 			var rows = new List<string[]>();

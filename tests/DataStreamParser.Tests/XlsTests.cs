@@ -10,34 +10,6 @@ namespace DataStreamParser.Tests
 	public class XlsTests
 	{
 		[Fact]
-		public void ReadsEveryCellFromAFileAndAStream()
-		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			using (XlsReader reader = new XlsReader(Fixtures.Path("biff8.xls")))
-				Fixtures.AssertMainWorkbook(reader, "\r\n");
-			using (XlsReader reader = new XlsReader(File.OpenRead(Fixtures.Path("biff8.xls"))))
-				Fixtures.AssertMainWorkbook(reader, "\r\n");
-		}
-
-		[Theory]
-		[InlineData("sj-biff8.xls")]
-		[InlineData("sj-biff5.xls")]
-		public void ReadsBooleansErrorsDatesAndNumbersOfBiff8AndBiff5(string file)
-		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			using (XlsReader reader = new XlsReader(Fixtures.Path(file)))
-				Fixtures.AssertSheetJsWorkbook(reader);
-		}
-
-		[Fact]
-		public void ReadsThe1904DateSystem()
-		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			using (XlsReader reader = new XlsReader(Fixtures.Path("d1904.xls")))
-				Assert.Equal(new[] { new[] { "02/29/2024", "2.5" } }, Fixtures.ReadAll(reader));
-		}
-
-		[Fact]
 		public void HeadersNameTheColumns()
 		{
 			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;

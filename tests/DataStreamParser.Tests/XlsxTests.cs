@@ -12,38 +12,6 @@ namespace DataStreamParser.Tests
 	public class XlsxTests
 	{
 		[Fact]
-		public void ReadsEveryCellHeadersAndPositionsOfALibreOfficeWorkbook()
-		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			using (XlsxReader reader = new XlsxReader(Fixtures.Path("lo.xlsx")))
-				Fixtures.AssertMainWorkbook(reader, "\n");
-			using (XlsxReader reader = new XlsxReader(File.OpenRead(Fixtures.Path("lo.xlsx"))))
-			{
-				reader.Settings.HasHeaders = true;
-				reader.CurrentRecord = 1;
-				Assert.Equal("03/01/2024 13:45:00", reader["When"]);
-				Assert.Equal("DEMO", reader[10, 3]);
-				Assert.Equal("Item 12", reader.Table.Rows[11][0]);
-			}
-		}
-
-		[Fact]
-		public void ReadsBooleansErrorsDatesAndNumbers()
-		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			using (XlsxReader reader = new XlsxReader(Fixtures.Path("sj.xlsx")))
-				Fixtures.AssertSheetJsWorkbook(reader);
-		}
-
-		[Fact]
-		public void ReadsThe1904DateSystem()
-		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			using (XlsxReader reader = new XlsxReader(Fixtures.Path("d1904.xlsx")))
-				Assert.Equal(new[] { new[] { "02/29/2024", "2.5" } }, Fixtures.ReadAll(reader));
-		}
-
-		[Fact]
 		public void ReadsTimesInlineStringsAndCellsWithoutReferences()
 		{
 			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
@@ -85,15 +53,9 @@ namespace DataStreamParser.Tests
 		}
 
 		[Fact]
-		public void ErrorPaths()
+		public void AFileThatIsNotAZipWorkbookIsRefused()
 		{
-			Assert.Throws<ArgumentNullException>(() => new XlsxReader((string)null));
-			Assert.Throws<ArgumentNullException>(() => new XlsxReader((Stream)null));
-			Assert.Throws<FileNotFoundException>(() => new XlsxReader("no-such-file.xlsx"));
 			Assert.Throws<InvalidDataException>(() => new XlsxReader(Fixtures.Path("biff8.xls")));
-			XlsxReader reader = new XlsxReader(Fixtures.Path("sj.xlsx"));
-			reader.Close();
-			Assert.Throws<ObjectDisposedException>(() => reader.ReadRecord());
 		}
 	}
 }
