@@ -873,8 +873,8 @@ namespace DataStreamParser.FixedWidth {
                 }
                 // initialized is false only for a file that was never read, in which case no
                 // stream was opened. A TextReader, or a Stream wrapped in a StreamReader, that was
-                // given to a constructor is disposed here too.
-                if (initialized) {
+                // given to a constructor is disposed here too, on explicit disposal only.
+                if (disposing && initialized) {
                     inputStream.Dispose();
                 }
                 inputStream = null;

@@ -395,9 +395,9 @@ namespace DataStreamParser.FixedWidth {
                     encoding = null;
                 }
                 // A TextWriter, or a Stream wrapped in a StreamWriter, that was given to a
-                // constructor is disposed along with this writer. Disposing a StreamWriter also
-                // flushes it.
-                if (initialized) {
+                // constructor is disposed along with this writer, on explicit disposal only.
+                // Disposing a StreamWriter also flushes it.
+                if (disposing && initialized) {
                     outputStream.Dispose();
                 }
                 outputStream = null;

@@ -50,6 +50,13 @@ namespace DataStreamParser.Tests
 				}
 			}
 			File.Delete(file);
+
+			// A reader left to the finalizer does not close the caller's TextReader.
+			var kept = new StringReader("still open");
+			new Action(() => new FixedWidthReader(kept))();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.Equal("still open", kept.ReadToEnd());
 		}
 
 		[Fact]
@@ -175,6 +182,14 @@ namespace DataStreamParser.Tests
 			Assert.Equal(expected, Encoding.ASCII.GetString(stream.ToArray()));
 			Assert.Equal(expected, File.ReadAllText(file));
 			File.Delete(file);
+
+			// A writer left to the finalizer does not close the caller's TextWriter.
+			var kept = new StringWriter();
+			new Action(() => new FixedWidthWriter(kept))();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			kept.Write("still open");
+			Assert.Equal("still open", kept.ToString());
 		}
 
 		[Fact]
