@@ -76,7 +76,7 @@ namespace DataStreamParser.Tests
 		}
 
 		/// <summary>
-		/// Checks sj-biff8.xls, sj-biff5.xls or sj.xlsx.
+		/// Checks sj-biff8.xls, sj-biff5.xls, sj-biff5-formula.xls or sj.xlsx.
 		/// </summary>
 		public static void AssertSheetJsWorkbook(SpreadsheetReader reader)
 		{
@@ -88,6 +88,7 @@ namespace DataStreamParser.Tests
 				new[] { "False", "#N/A", "01/15/2024", "10000000000" },
 			}, ReadAll(reader));
 			reader.CurrentSheet = reader.GetSheetIndex("second");
+			Assert.Equal("b", reader[0, 1]);
 			Assert.Equal(new[] { new[] { "Café", "b" }, new[] { "1", "2" } }, ReadAll(reader));
 		}
 	}

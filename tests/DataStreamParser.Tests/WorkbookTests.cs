@@ -24,6 +24,8 @@ namespace DataStreamParser.Tests
 		[Theory]
 		[InlineData("sj-biff8.xls")]
 		[InlineData("sj-biff5.xls")]
+		// sj-biff5.xls with Second's "b" held as a formula (="b") and its STRING record
+		[InlineData("sj-biff5-formula.xls")]
 		[InlineData("sj.xlsx")]
 		public void ReadsBooleansErrorsDatesAndNumbers(string file)
 		{

@@ -65,7 +65,7 @@ namespace DataStreamParser.Xls.Biff
 
 		public void Save(BinaryWriter output)
 		{
-			output.Write(Value.Length);
+			output.Write((byte)Value.Length);
 			output.Write((byte)Option.HighByte);
 			output.Write(Encoding.Unicode.GetBytes(Value));
 		}

@@ -745,7 +745,9 @@ namespace DataStreamParser.Xls.OLE
                     int shortPosition = 1;
                     foreach (byte[] stream in smallStreams)
                     {
-                        positions[stream] = shortPosition - 1;
+                        // an empty stream holds no short sector, so its chain is empty
+                        positions[stream] = stream.Length == 0 ? -2 : shortPosition - 1;
+                        if (stream.Length == 0) continue;
                         for (int i = 0; i < Math.Ceiling(stream.Length / (double)satSectorSize) - 1; i++)
                         {
                             document.Write(shortPosition++);

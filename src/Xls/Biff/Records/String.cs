@@ -30,7 +30,7 @@ namespace DataStreamParser.Xls.Biff.Records
 			else
 			{
 				int cch = BitConverter.ToInt16( data, offset );
-				Value = globals.Encoding.GetString( data, offset + 2, cch * 2 );
+				Value = globals.Encoding.GetString( data, offset + 2, cch );
 			}
 
 			if( Value.IndexOf( '\n' ) > -1 )
