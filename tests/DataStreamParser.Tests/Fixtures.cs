@@ -57,7 +57,7 @@ namespace DataStreamParser.Tests
 		}
 
 		/// <summary>
-		/// Checks every sheet of biff8.xls or lo.xlsx, hidden sheet left out.
+		/// Checks every sheet of biff8.xls, lo.xlsx or lo-phonetic.xlsx, hidden sheet left out.
 		/// </summary>
 		public static void AssertMainWorkbook(SpreadsheetReader reader, string newLine)
 		{

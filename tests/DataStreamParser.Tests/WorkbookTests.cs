@@ -12,6 +12,8 @@ namespace DataStreamParser.Tests
 		[Theory]
 		[InlineData("biff8.xls", "\r\n")]
 		[InlineData("lo.xlsx", "\n")]
+		// lo.xlsx with "Café 中文" held as two rich text runs and a phonetic reading run
+		[InlineData("lo-phonetic.xlsx", "\n")]
 		public void ReadsEveryCellFromAFileAndAStream(string file, string newLine)
 		{
 			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;

@@ -136,7 +136,7 @@ namespace DataStreamParser.Xlsx.OOXml.Read
                         {
                             var siNode = (XmlNode)siEnum.Current;
                             string siValue = null;
-                            var siTNodes = siNode.SelectNodes(".//*[local-name(.)='t']");
+                            var siTNodes = siNode.SelectNodes(".//*[local-name(.)='t'][not(parent::*[local-name(.)='rPh'])]");
                             if (siTNodes.Count == 1)
                             {
                                 siValue = siTNodes[0].InnerText;
