@@ -310,7 +310,7 @@ namespace DataStreamParser.Common
 					}
 					break;
 				case UserSettings.Setting.HasHeaders:
-					if (previousValue != newValue)
+					if (!Equals(previousValue, newValue))
 					{
 						Reset();
 					}
@@ -457,7 +457,7 @@ namespace DataStreamParser.Common
 			#region Private methods
 			void ChangeSetting(Setting setting, object previousValue, object newValue)
 			{
-				if (this.SettingChanged != null && previousValue != newValue)
+				if (this.SettingChanged != null && !Equals(previousValue, newValue))
 				{
 					this.SettingChanged(setting, previousValue, newValue);
 				}
