@@ -746,8 +746,12 @@ namespace DataStreamParser.Xls.OLE
                     foreach (byte[] stream in smallStreams)
                     {
                         // an empty stream holds no short sector, so its chain is empty
-                        positions[stream] = stream.Length == 0 ? -2 : shortPosition - 1;
-                        if (stream.Length == 0) continue;
+                        if (stream.Length == 0)
+                        {
+                            positions[stream] = -2;
+                            continue;
+                        }
+                        positions[stream] = shortPosition - 1;
                         for (int i = 0; i < Math.Ceiling(stream.Length / (double)satSectorSize) - 1; i++)
                         {
                             document.Write(shortPosition++);
