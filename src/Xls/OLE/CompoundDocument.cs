@@ -294,100 +294,100 @@ namespace DataStreamParser.Xls.OLE
 
             // Sector size in bytes
             int sectorShift = BitConverter.ToInt16(buffer, 30);
-            int satSectorShift = BitConverter.ToInt16(buffer, 32);
-            if (sectorShift < 7 || sectorShift > 30 || satSectorShift < 0 || satSectorShift > sectorShift)
+            int shortSectorShift = BitConverter.ToInt16(buffer, 32);
+            if (sectorShift < 7 || sectorShift > 30 || shortSectorShift < 0 || shortSectorShift > sectorShift)
             {
                 throw new IOException("This is not a valid OLE2 compound document.");
             }
             int sectorSize = (int)Math.Pow(2, sectorShift);
-            int shortSectorSize = sectorSize / 4;
-            int satSectorSize = (int)Math.Pow(2, satSectorShift);
+            int idsPerSector = sectorSize / 4;
+            int shortSectorSize = (int)Math.Pow(2, shortSectorShift);
             int maxSectorCount = (buffer.Length - 512) / sectorSize + 1;
 
-            int shortStreamSectorID = BitConverter.ToInt32(buffer, 48);
+            int directorySectorID = BitConverter.ToInt32(buffer, 48);
             int standardStreamSize = BitConverter.ToInt32(buffer, 56);
             int shortSATSectorID = BitConverter.ToInt32(buffer, 60);
-            int longSATSectorID = BitConverter.ToInt32(buffer, 68);
+            int masterSATSectorID = BitConverter.ToInt32(buffer, 68);
 
             ArrayList satIDs = new ArrayList();
             for (int i = 0; i < 109; i++)
             {
                 int sectorID = BitConverter.ToInt32(buffer, 76 + i * 4);
-                if (sectorID == -1) break;
+                if (sectorID == SIDMarkers.FreeSID) break;
 
-                for (int j = 0; j < shortSectorSize; j++)
+                for (int j = 0; j < idsPerSector; j++)
                 {
                     satIDs.Add(BitConverter.ToInt32(buffer, 512 + sectorID * sectorSize + j * 4));
                 }
             }
 
             int masterSectorCount = 0;
-            while (longSATSectorID != -1 && longSATSectorID != -2)
+            while (masterSATSectorID != SIDMarkers.FreeSID && masterSATSectorID != SIDMarkers.EndOfChainSID)
             {
                 if (++masterSectorCount > maxSectorCount)
                 {
                     throw new IOException("This is not a valid OLE2 compound document.");
                 }
-                for (int i = 0; i < shortSectorSize - 1; i++)
+                for (int i = 0; i < idsPerSector - 1; i++)
                 {
-                    int sectorID = BitConverter.ToInt32(buffer, 512 + longSATSectorID * sectorSize + i * 4);
-                    if (sectorID == -1) continue;
-                    for (int j = 0; j < shortSectorSize; j++)
+                    int sectorID = BitConverter.ToInt32(buffer, 512 + masterSATSectorID * sectorSize + i * 4);
+                    if (sectorID == SIDMarkers.FreeSID) continue;
+                    for (int j = 0; j < idsPerSector; j++)
                     {
                         satIDs.Add(BitConverter.ToInt32(buffer, 512 + sectorID * sectorSize + j * 4));
                     }
                 }
-                longSATSectorID = BitConverter.ToInt32(buffer, 512 + longSATSectorID * sectorSize + sectorSize - 4);
+                masterSATSectorID = BitConverter.ToInt32(buffer, 512 + masterSATSectorID * sectorSize + sectorSize - 4);
             }
 
-            ArrayList ssatIDs = new ArrayList();
-            ssatIDs.Add(shortStreamSectorID);
-            for (int sid = (int)satIDs[shortStreamSectorID]; sid != -2; sid = (int)satIDs[sid])
+            ArrayList directorySectorIDs = new ArrayList();
+            directorySectorIDs.Add(directorySectorID);
+            for (int sid = (int)satIDs[directorySectorID]; sid != SIDMarkers.EndOfChainSID; sid = (int)satIDs[sid])
             {
-                if (ssatIDs.Count >= satIDs.Count)
+                if (directorySectorIDs.Count >= satIDs.Count)
                 {
                     throw new IOException("This is not a valid OLE2 compound document.");
                 }
-                ssatIDs.Add(sid);
+                directorySectorIDs.Add(sid);
             }
 
             ArrayList ssats = new ArrayList();
             int ssatSectorCount = 0;
-            while (shortSATSectorID != -2)
+            while (shortSATSectorID != SIDMarkers.EndOfChainSID)
             {
                 if (++ssatSectorCount > satIDs.Count)
                 {
                     throw new IOException("This is not a valid OLE2 compound document.");
                 }
-                for (int i = 0; i < shortSectorSize; i++)
+                for (int i = 0; i < idsPerSector; i++)
                 {
                     ssats.Add(BitConverter.ToInt32(buffer, 512 + shortSATSectorID * sectorSize + i * 4));
                 }
                 shortSATSectorID = (int)satIDs[shortSATSectorID];
             }
 
-            ArrayList streams = new ArrayList();
-            int rootDirectorySectorID = BitConverter.ToInt32(buffer, 512 + shortStreamSectorID * sectorSize + 116);
-            while (rootDirectorySectorID != -1 && rootDirectorySectorID != -2)
+            ArrayList shortStreamSectorIDs = new ArrayList();
+            int shortStreamSectorID = BitConverter.ToInt32(buffer, 512 + directorySectorID * sectorSize + 116);
+            while (shortStreamSectorID != SIDMarkers.FreeSID && shortStreamSectorID != SIDMarkers.EndOfChainSID)
             {
-                if (streams.Count >= satIDs.Count)
+                if (shortStreamSectorIDs.Count >= satIDs.Count)
                 {
                     throw new IOException("This is not a valid OLE2 compound document.");
                 }
-                streams.Add(rootDirectorySectorID);
-                rootDirectorySectorID = (int)satIDs[rootDirectorySectorID];
+                shortStreamSectorIDs.Add(shortStreamSectorID);
+                shortStreamSectorID = (int)satIDs[shortStreamSectorID];
             }
 
             CompoundDocument root = new CompoundDocument();
 
-            int directorySID = BitConverter.ToInt32(buffer, 512 + shortStreamSectorID * sectorSize + 76);
+            int rootChildID = BitConverter.ToInt32(buffer, 512 + directorySectorID * sectorSize + 76);
             Stack stack = new Stack();
-            if (directorySID != -1)
+            if (rootChildID != -1)
             {
-                stack.Push(new object[] { directorySID, root });
+                stack.Push(new object[] { rootChildID, root });
             }
 
-            int count = sectorSize / 128;
+            int directoryEntriesPerSector = sectorSize / 128;
             Hashtable visitedIDs = new Hashtable();
             while (stack.Count > 0)
             {
@@ -400,7 +400,7 @@ namespace DataStreamParser.Xls.OLE
                 }
                 visitedIDs[currentID] = true;
                 StorageEntry currentStorage = (StorageEntry)item[1];
-                int offset = 512 + sectorSize * (int)ssatIDs[currentID / count] + (currentID % count) * 128;
+                int offset = 512 + sectorSize * (int)directorySectorIDs[currentID / directoryEntriesPerSector] + (currentID % directoryEntriesPerSector) * 128;
                 int nameLength = BitConverter.ToInt16(buffer, offset + 64);
                 string name = Encoding.Unicode.GetString(buffer, offset, nameLength - 2);
                 int left = BitConverter.ToInt32(buffer, offset + 68);
@@ -431,10 +431,10 @@ namespace DataStreamParser.Xls.OLE
                         if (size < standardStreamSize)
                         {
                             int i = 0;
-                            while (sectorID != -2)
+                            while (sectorID != SIDMarkers.EndOfChainSID)
                             {
-                                int rest = ((i == size / satSectorSize) ? (size % satSectorSize) : satSectorSize);
-                                Array.Copy(buffer, 512 + (int)streams[(sectorID * satSectorSize) / sectorSize] * sectorSize + (sectorID % (sectorSize / satSectorSize)) * satSectorSize, streamData, i * satSectorSize, rest);
+                                int rest = ((i == size / shortSectorSize) ? (size % shortSectorSize) : shortSectorSize);
+                                Array.Copy(buffer, 512 + (int)shortStreamSectorIDs[(sectorID * shortSectorSize) / sectorSize] * sectorSize + (sectorID % (sectorSize / shortSectorSize)) * shortSectorSize, streamData, i * shortSectorSize, rest);
                                 sectorID = (int)ssats[sectorID];
                                 i++;
                             }
@@ -442,10 +442,9 @@ namespace DataStreamParser.Xls.OLE
                         else
                         {
                             int i = 0;
-                            while (sectorID != -2)
+                            while (sectorID != SIDMarkers.EndOfChainSID)
                             {
-                                int rest = 0;
-                                rest = ((i == size / sectorSize) ? (size % sectorSize) : sectorSize);
+                                int rest = ((i == size / sectorSize) ? (size % sectorSize) : sectorSize);
                                 Array.Copy(buffer, 512 + sectorID * sectorSize, streamData, i * sectorSize, rest);
                                 sectorID = (int)satIDs[sectorID];
                                 i++;
@@ -474,20 +473,20 @@ namespace DataStreamParser.Xls.OLE
         public void Save(Stream outputStream)
         {
             int sectorSize = (int)Math.Pow(2, 9);
-            int shortSectorSize = sectorSize / 4;
-            int satSectorSize = (int)Math.Pow(2, 6);
+            int idsPerSector = sectorSize / 4;
+            int shortSectorSize = (int)Math.Pow(2, 6);
             int satSectorCount = 0;
-            int chainStart = -2;
+            int directoryStart = SIDMarkers.EndOfChainSID;
             int standardStreamSize = 4096;
-            int directoryStart = -2;
+            int shortSATSectorStart = SIDMarkers.EndOfChainSID;
             int shortSATSectorCount = 0;
-            int shortSATSectorStart = -2;
+            int shortStreamStart = SIDMarkers.EndOfChainSID;
             int masterChainSectorCount = 0;
-            int masterChainStart = -2;
+            int masterChainStart = SIDMarkers.EndOfChainSID;
             int streamSectorCount = 0;
             int smallSectorCount = 0;
 
-            int sectorTotal = 1;
+            int directoryEntryCount = 1;
 
             ArrayList streams = new ArrayList();
             ArrayList smallStreams = new ArrayList();
@@ -513,7 +512,7 @@ namespace DataStreamParser.Xls.OLE
                         byte[] data = ((StreamEntry)entry).Data;
                         if (data.Length < standardStreamSize)
                         {
-                            smallSectorCount += (int)Math.Ceiling(data.Length / (double)satSectorSize);
+                            smallSectorCount += (int)Math.Ceiling(data.Length / (double)shortSectorSize);
                             smallStreams.Add(data);
                         }
                         else
@@ -521,7 +520,7 @@ namespace DataStreamParser.Xls.OLE
                             streamSectorCount += (int)Math.Ceiling(data.Length / (double)sectorSize);
                             streams.Add(data);
                         }
-                        sectorTotal++;
+                        directoryEntryCount++;
                         position++;
                     }
                     else if (entry.Type == DirectoryEntry.EntryType.Storage)
@@ -532,58 +531,58 @@ namespace DataStreamParser.Xls.OLE
                         }
                         storage = (StorageEntry)entry;
                         position = 0;
-                        sectorTotal++;
+                        directoryEntryCount++;
                     }
                 }
             }
 
-            int clusterSize = streamSectorCount;
+            int totalSectorCount = streamSectorCount;
 
-            int directorySectorCount = (int)Math.Ceiling(sectorTotal * 128 / (double)sectorSize);
-            clusterSize += directorySectorCount;
+            int directorySectorCount = (int)Math.Ceiling(directoryEntryCount * 128 / (double)sectorSize);
+            totalSectorCount += directorySectorCount;
 
-            int shortSectorsPerSector = sectorSize / satSectorSize;
+            int shortSectorsPerSector = sectorSize / shortSectorSize;
             int shortStreamSectorCount = (int)Math.Ceiling(smallSectorCount / (double)shortSectorsPerSector);
-            clusterSize += shortStreamSectorCount;
+            totalSectorCount += shortStreamSectorCount;
 
-            shortSATSectorCount = (int)Math.Ceiling(smallSectorCount / (double)shortSectorSize);
-            clusterSize += shortSATSectorCount;
+            shortSATSectorCount = (int)Math.Ceiling(smallSectorCount / (double)idsPerSector);
+            totalSectorCount += shortSATSectorCount;
 
-            while (satSectorCount < (int)Math.Ceiling((clusterSize + satSectorCount + masterChainSectorCount) / (double)shortSectorSize))
+            while (satSectorCount < (int)Math.Ceiling((totalSectorCount + satSectorCount + masterChainSectorCount) / (double)idsPerSector))
             {
-                satSectorCount = (int)Math.Ceiling((clusterSize + satSectorCount + masterChainSectorCount) / (double)shortSectorSize);
-                masterChainSectorCount = (int)Math.Ceiling(Math.Max(0, satSectorCount - 109) / (double)(shortSectorSize - 1));
+                satSectorCount = (int)Math.Ceiling((totalSectorCount + satSectorCount + masterChainSectorCount) / (double)idsPerSector);
+                masterChainSectorCount = (int)Math.Ceiling(Math.Max(0, satSectorCount - 109) / (double)(idsPerSector - 1));
             }
 
-            clusterSize += satSectorCount;
-            clusterSize += masterChainSectorCount;
+            totalSectorCount += satSectorCount;
+            totalSectorCount += masterChainSectorCount;
 
-            int position2 = 0;
+            int sectorIndex = 0;
             if (streamSectorCount > 0)
             {
-                position2 += streamSectorCount;
+                sectorIndex += streamSectorCount;
             }
             if (smallSectorCount > 0)
             {
-                shortSATSectorStart = position2;
-                position2 += shortStreamSectorCount;
+                shortStreamStart = sectorIndex;
+                sectorIndex += shortStreamSectorCount;
             }
             if (satSectorCount > 109)
             {
-                masterChainStart = position2;
-                position2 += masterChainSectorCount;
+                masterChainStart = sectorIndex;
+                sectorIndex += masterChainSectorCount;
             }
 
-            int bat = position2;
-            position2 += satSectorCount;
+            int bat = sectorIndex;
+            sectorIndex += satSectorCount;
 
             if (shortSATSectorCount > 0)
             {
-                directoryStart = position2;
-                position2 += shortSATSectorCount;
+                shortSATSectorStart = sectorIndex;
+                sectorIndex += shortSATSectorCount;
             }
 
-            chainStart = position2;
+            directoryStart = sectorIndex;
 
             Hashtable positions = new Hashtable();
 
@@ -596,7 +595,7 @@ namespace DataStreamParser.Xls.OLE
                 document.Write(0L);
                 document.Write((ushort)62);
                 document.Write((ushort)3);
-                document.Write((ushort)65534);
+                document.Write((ushort)ByteOrder.LittleEndian);
                 document.Write((ushort)9);
                 document.Write((ushort)6);
                 for (int i = 0; i < 5; i++)
@@ -604,10 +603,10 @@ namespace DataStreamParser.Xls.OLE
                     document.Write((ushort)0);
                 }
                 document.Write(satSectorCount);
-                document.Write(chainStart);
+                document.Write(directoryStart);
                 document.Write(0);
                 document.Write(standardStreamSize);
-                document.Write(directoryStart);
+                document.Write(shortSATSectorStart);
                 document.Write(shortSATSectorCount);
                 document.Write(masterChainStart);
                 document.Write(masterChainSectorCount);
@@ -620,7 +619,7 @@ namespace DataStreamParser.Xls.OLE
                     }
                     else
                     {
-                        document.Write(-1);
+                        document.Write(SIDMarkers.FreeSID);
                     }
                 }
                 foreach (byte[] stream in streams)
@@ -635,22 +634,22 @@ namespace DataStreamParser.Xls.OLE
                     }
                 }
 
-                position2 = 0;
+                sectorIndex = 0;
                 foreach (byte[] stream in smallStreams)
                 {
                     document.Write(stream);
-                    if (stream.Length % satSectorSize > 0)
+                    if (stream.Length % shortSectorSize > 0)
                     {
-                        for (int i = (int)(stream.Length % satSectorSize); i < satSectorSize; i++)
+                        for (int i = (int)(stream.Length % shortSectorSize); i < shortSectorSize; i++)
                         {
                             document.Write((byte)0);
                         }
                     }
-                    position2 += (int)Math.Ceiling(stream.Length / (double)satSectorSize);
+                    sectorIndex += (int)Math.Ceiling(stream.Length / (double)shortSectorSize);
                 }
-                if (position2 % shortSectorsPerSector > 0)
+                if (sectorIndex % shortSectorsPerSector > 0)
                 {
-                    for (int i = (position2 % shortSectorsPerSector) * satSectorSize; i < sectorSize; i++)
+                    for (int i = (sectorIndex % shortSectorsPerSector) * shortSectorSize; i < sectorSize; i++)
                     {
                         document.Write((byte)0);
                     }
@@ -660,20 +659,20 @@ namespace DataStreamParser.Xls.OLE
                 {
                     for (int i = 0; i < masterChainSectorCount; i++)
                     {
-                        for (int j = 0; j < shortSectorSize - 1; j++)
+                        for (int j = 0; j < idsPerSector - 1; j++)
                         {
-                            if (109 + i * (shortSectorSize - 1) + j < satSectorCount)
+                            if (109 + i * (idsPerSector - 1) + j < satSectorCount)
                             {
-                                document.Write(bat + 109 + i * (shortSectorSize - 1) + j);
+                                document.Write(bat + 109 + i * (idsPerSector - 1) + j);
                             }
                             else
                             {
-                                document.Write(-1);
+                                document.Write(SIDMarkers.FreeSID);
                             }
                         }
                         if (i == masterChainSectorCount - 1)
                         {
-                            document.Write(-2);
+                            document.Write(SIDMarkers.EndOfChainSID);
                         }
                         else
                         {
@@ -682,61 +681,61 @@ namespace DataStreamParser.Xls.OLE
                     }
                 }
 
-                position2 = 1;
+                sectorIndex = 1;
                 foreach (byte[] stream in streams)
                 {
-                    positions[stream] = position2 - 1;
+                    positions[stream] = sectorIndex - 1;
                     for (int i = 0; i < Math.Ceiling(stream.Length / (double)sectorSize) - 1; i++)
                     {
-                        document.Write(position2++);
+                        document.Write(sectorIndex++);
                     }
-                    document.Write(-2);
-                    position2++;
+                    document.Write(SIDMarkers.EndOfChainSID);
+                    sectorIndex++;
                 }
 
                 for (int i = 0; i < shortStreamSectorCount - 1; i++)
                 {
-                    document.Write(position2++);
+                    document.Write(sectorIndex++);
                 }
                 if (shortStreamSectorCount > 0)
                 {
-                    document.Write(-2);
-                    position2++;
+                    document.Write(SIDMarkers.EndOfChainSID);
+                    sectorIndex++;
                 }
 
                 for (int i = 0; i < masterChainSectorCount; i++)
                 {
-                    document.Write(-4);
-                    position2++;
+                    document.Write(SIDMarkers.MSATSID);
+                    sectorIndex++;
                 }
 
                 for (int i = 0; i < satSectorCount; i++)
                 {
-                    document.Write(-3);
-                    position2++;
+                    document.Write(SIDMarkers.SATSID);
+                    sectorIndex++;
                 }
 
                 for (int i = 0; i < shortSATSectorCount - 1; i++)
                 {
-                    document.Write(position2++);
+                    document.Write(sectorIndex++);
                 }
                 if (shortSATSectorCount > 0)
                 {
-                    document.Write(-2);
-                    position2++;
+                    document.Write(SIDMarkers.EndOfChainSID);
+                    sectorIndex++;
                 }
 
                 for (int i = 0; i < directorySectorCount - 1; i++)
                 {
-                    document.Write(position2++);
+                    document.Write(sectorIndex++);
                 }
-                document.Write(-2);
+                document.Write(SIDMarkers.EndOfChainSID);
 
-                if (clusterSize % shortSectorSize > 0)
+                if (totalSectorCount % idsPerSector > 0)
                 {
-                    for (int i = clusterSize % shortSectorSize; i < shortSectorSize; i++)
+                    for (int i = totalSectorCount % idsPerSector; i < idsPerSector; i++)
                     {
-                        document.Write(-1);
+                        document.Write(SIDMarkers.FreeSID);
                     }
                 }
 
@@ -748,23 +747,23 @@ namespace DataStreamParser.Xls.OLE
                         // an empty stream holds no short sector, so its chain is empty
                         if (stream.Length == 0)
                         {
-                            positions[stream] = -2;
+                            positions[stream] = SIDMarkers.EndOfChainSID;
                             continue;
                         }
                         positions[stream] = shortPosition - 1;
-                        for (int i = 0; i < Math.Ceiling(stream.Length / (double)satSectorSize) - 1; i++)
+                        for (int i = 0; i < Math.Ceiling(stream.Length / (double)shortSectorSize) - 1; i++)
                         {
                             document.Write(shortPosition++);
                         }
-                        document.Write(-2);
+                        document.Write(SIDMarkers.EndOfChainSID);
                         shortPosition++;
                     }
 
-                    if (smallSectorCount % shortSectorSize > 0)
+                    if (smallSectorCount % idsPerSector > 0)
                     {
-                        for (int i = smallSectorCount % shortSectorSize; i < shortSectorSize; i++)
+                        for (int i = smallSectorCount % idsPerSector; i < idsPerSector; i++)
                         {
-                            document.Write(-1);
+                            document.Write(SIDMarkers.FreeSID);
                         }
                     }
                 }
@@ -778,8 +777,8 @@ namespace DataStreamParser.Xls.OLE
                 // now write out the dir entries, in breadth-first order.
                 WriteEntryName(document, "Root Entry");
                 document.Write((ushort)((("Root Entry".Length + 1) * 2)));
-                document.Write((byte)5);
-                if (this.Count == 0) document.Write((byte)0); else document.Write((byte)1);
+                document.Write((byte)EntryType.RootStorage);
+                if (this.Count == 0) document.Write((byte)NodeColor.Red); else document.Write((byte)NodeColor.Black);
                 document.Write(-1);
                 document.Write(-1);
                 if (entryTree.Root == RedBlackTree.Node.Nil)
@@ -797,8 +796,8 @@ namespace DataStreamParser.Xls.OLE
                 TimeSpan epochCorrection = DateTime.Now - new DateTime(1601, 1, 1);
                 document.Write((long)(epochCorrection.TotalMilliseconds * 10000)); // CreationDate
                 document.Write((long)(epochCorrection.TotalMilliseconds * 10000)); // LastModifyDate
-                document.Write(shortSATSectorStart);
-                document.Write(smallSectorCount * satSectorSize);
+                document.Write(shortStreamStart);
+                document.Write(smallSectorCount * shortSectorSize);
                 document.Write(0);
 
                 while (queue.Count > 0)
@@ -807,14 +806,14 @@ namespace DataStreamParser.Xls.OLE
                     WriteEntryName(document, current.Name);
                     document.Write((ushort)((current.Name.Length + 1) * 2));
                     if (current.Entry.Type == DirectoryEntry.EntryType.Storage)
-                        document.Write((byte)1);
+                        document.Write((byte)EntryType.UserStorage);
                     else
-                        document.Write((byte)2);
+                        document.Write((byte)EntryType.UserStream);
 
                     if (current.Color == RedBlackTree.Node.NodeColor.Red)
-                        document.Write((byte)0);
+                        document.Write((byte)NodeColor.Red);
                     else
-                        document.Write((byte)1);
+                        document.Write((byte)NodeColor.Black);
 
                     if (current.Left == RedBlackTree.Node.Nil)
                     {
@@ -875,9 +874,9 @@ namespace DataStreamParser.Xls.OLE
                     document.Write(0);
                 }
 
-                if (sectorTotal % (sectorSize / 128) > 0)
+                if (directoryEntryCount % (sectorSize / 128) > 0)
                 {
-                    for (int i = sectorTotal % (sectorSize / 128) * 128; i < sectorSize; i += 4)
+                    for (int i = directoryEntryCount % (sectorSize / 128) * 128; i < sectorSize; i += 4)
                     {
                         document.Write(0);
                     }
