@@ -22,7 +22,7 @@ namespace DataStreamParser.Xlsx.OOXml.Read
 
         public string[,] Cells;
 
-        public Worksheet(Workbook wkBook, Func<Stream> getdata)
+        public Worksheet(Workbook wkBook, Func<Stream> getData)
         {
             XPathExpression row = Compile(@"/*[local-name(.)='worksheet']
 					/*[local-name(.)='sheetData']
@@ -30,34 +30,36 @@ namespace DataStreamParser.Xlsx.OOXml.Read
             XPathExpression cell = Compile(@"*[local-name(.)='c']");
             XPathExpression rname = Compile("@r");
 
-            Point ol;
-            using (Stream xyData = getdata())
+            Point lastCell;
+            using (Stream xyData = getData())
             {
 				var xtr = new XmlTextReader(xyData);
 				xtr.DtdProcessing = DtdProcessing.Prohibit;
 				using (var xydr = xtr)
-                    {
-var xyreader  =new XmlReaderNavigator(xydr);                    ol = GetMaxes(xyreader);
-}
-            }
-
-            Cells = new string[ol.Y + 1, ol.X + 1];
-
-            for (int joe = 0; joe < ol.X + 1; joe++)
-            {
-                for (int b = 0; b < ol.Y + 1; b++)
                 {
-                    Cells[b, joe] = string.Empty;
+                    var xyreader = new XmlReaderNavigator(xydr);
+                    lastCell = GetMaxes(xyreader);
                 }
             }
 
-            using (Stream data = getdata())
+            Cells = new string[lastCell.Y + 1, lastCell.X + 1];
+
+            for (int x = 0; x < lastCell.X + 1; x++)
+            {
+                for (int y = 0; y < lastCell.Y + 1; y++)
+                {
+                    Cells[y, x] = string.Empty;
+                }
+            }
+
+            using (Stream data = getData())
             {
 				var xtr = new XmlTextReader(data);
 				xtr.DtdProcessing = DtdProcessing.Prohibit;
 				using (var dr = xtr)
-                    {
-var reader  =new XmlReaderNavigator(dr);                    XPathNodeIterator iterator = reader.Select(row);
+                {
+                    var reader = new XmlReaderNavigator(dr);
+                    XPathNodeIterator iterator = reader.Select(row);
                     XPathExpression valEx = Compile("*[local-name(.)='v']");
                     XPathExpression tAttEx = Compile("@t");
                     XPathExpression sAttEx = Compile("@s");
@@ -104,10 +106,8 @@ var reader  =new XmlReaderNavigator(dr);                    XPathNodeIterator it
                             }
                             else
                             {
-                                string vals = EvaluateString(cellNav, valEx);
+                                val = EvaluateString(cellNav, valEx);
                                 string sVal = EvaluateString(cellNav, sAttEx);
-
-                                val = vals;
 
                                 if (val.Length > 0)
                                 {
@@ -125,7 +125,7 @@ var reader  =new XmlReaderNavigator(dr);                    XPathNodeIterator it
                                                 val = val == "1" ? true.ToString() : false.ToString();
                                             }
                                         }
-                                        // dates and nubmers
+                                        // dates and numbers
                                         else if (sVal != null && sVal != "")
                                         {
                                             var style = wkBook.Styles[Int32.Parse(sVal)] as Workbook.Style;
@@ -284,13 +284,13 @@ var reader  =new XmlReaderNavigator(dr);                    XPathNodeIterator it
 
             int i = 0;
 
-            int X = 0;
-            for (char C = cellName[i++]; C > '9'; C = cellName[i++])
+            int column = 0;
+            for (char c = cellName[i++]; c > '9'; c = cellName[i++])
             {
-                X *= 26;
-                X += (C - 'A' + 1);
+                column *= 26;
+                column += (c - 'A' + 1);
             }
-            rslt.X = X - 1;
+            rslt.X = column - 1;
 
             rslt.Y = int.Parse(cellName.Substring(i - 1)) - 1;
 
