@@ -25,15 +25,15 @@ namespace DataStreamParser.Xls.Biff
 			{
 				throw new IOException("This is not a valid Excel 95 - Excel 2003 document.", e);
 			}
-			string fileName = null;
+			string streamName = null;
 
 			if (document.Contains("Workbook"))
 			{
-				fileName = "Workbook";
+				streamName = "Workbook";
 			}
 			else if (document.Contains("Book"))
 			{
-				fileName = "Book";
+				streamName = "Book";
 			}
 			else
 			{
@@ -41,18 +41,18 @@ namespace DataStreamParser.Xls.Biff
 				{
 					if (string.Compare(document.GetName(i), "Workbook", true, enUS) == 0)
 					{
-						fileName = document.GetName(i);
+						streamName = document.GetName(i);
 						break;
 					}
 				}
 			}
 
-			if (fileName == null)
+			if (streamName == null)
 			{
 				throw new IOException("This is not a valid Excel file.");
 			}
 
-			byte[] workbook = (document[fileName] as StreamEntry).Data;
+			byte[] workbook = (document[streamName] as StreamEntry).Data;
 
 			int offset = 0;
 

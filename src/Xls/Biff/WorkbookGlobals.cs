@@ -130,8 +130,8 @@ namespace DataStreamParser.Xls.Biff
 				bsheet.Save(binaryOutput);
 			}
 
-			EOF erf = new EOF();
-			erf.Save(binaryOutput);
+			EOF eof = new EOF();
+			eof.Save(binaryOutput);
 		}
 	}
 }

@@ -79,7 +79,7 @@ namespace DataStreamParser.Xls.Biff
 					case Record.RecordType.Formula:
 						Formula formula = new Formula(data, offset, recordSize, globals);
 						VerifySize(formula.Row, formula.Column);
-						if (formula.Type == DataStreamParser.Xls.Biff.Cells.Formula.ValueType.String)
+						if (formula.Type == Formula.ValueType.String)
 						{
 							offset += recordSize;
 
@@ -108,8 +108,8 @@ namespace DataStreamParser.Xls.Biff
 
 							this.size += recordSize + 4;
 
-							Records.String ccont = new Records.String(data, offset, recordSize, globals);
-							this.Cells[formula.Row, formula.Column] = ccont.Value;
+							Records.String stringRecord = new Records.String(data, offset, recordSize, globals);
+							this.Cells[formula.Row, formula.Column] = stringRecord.Value;
 						}
 						else
 						{

@@ -22,19 +22,19 @@ namespace DataStreamParser.Xls.Biff.Records
 
 		private int streamPos;
 		private SheetType type;
-		private VisibilitySetting visibilty;
+		private VisibilitySetting visibility;
 		private string name;
 
 		public int StreamPos => streamPos;
 		public SheetType Type => type;
-		public VisibilitySetting Visibility => visibilty;
+		public VisibilitySetting Visibility => visibility;
 		public string Name => name;
 
 		public BoundSheet(byte[] data, int offset, int size, WorkbookGlobals globals)
 			: base(data, offset, size)
 		{
 			streamPos = BitConverter.ToInt32(data, offset);
-			visibilty = (VisibilitySetting)data[offset + 4];
+			visibility = (VisibilitySetting)data[offset + 4];
 			type = (SheetType)data[offset + 5];
 			int nameLength = data[offset + 6];
 
