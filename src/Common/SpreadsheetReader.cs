@@ -53,9 +53,8 @@ namespace DataStreamParser.Common
 			set
             {
                 int idx = (int)value;
-                int len = records;
                 currentRecord = (ulong)idx;
-                if (idx > -1 && idx < len)
+                if (idx > -1 && idx < records)
                 {
                     ReadRecord();
                 }

@@ -82,7 +82,7 @@ namespace DataStreamParser.FixedWidth
 			FixedWidthReader fixedWidthReader = reader as FixedWidthReader;
 			for (int i = 0; i < dataColumns.Count; i++)
 			{
-				Column dataColumn = dataColumns[i] as Column;
+				Column dataColumn = dataColumns[i];
 				FixedWidthReader.Column fixedWidthColumn = new FixedWidthReader.Column(dataColumn.width);
 				fixedWidthColumn.alignment = dataColumn.alignment;
 				fixedWidthColumn.minLength = dataColumn.minLength;

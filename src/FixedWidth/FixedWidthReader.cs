@@ -566,8 +566,7 @@ namespace DataStreamParser.FixedWidth {
             for (int i = 0; i < columns.Count; i++) {
                 dt.Columns.Add("Column" + (i + 1).ToString());
             }
-            string[] columnNames = columns.Names;
-            foreach (string columnName in columnNames) {
+            foreach (string columnName in columns.Names) {
                 dt.Columns[columns.GetIndex(columnName)].ColumnName = columnName;
             }
             // A limit of 0 means no limit. The limit is compared with the reader's running
@@ -576,8 +575,7 @@ namespace DataStreamParser.FixedWidth {
             bool usingMaxRecords = maxRecords != 0;
             DataRowCollection rows = dt.Rows;
             while ((!usingMaxRecords || currentRecord < maxRecords) && ReadRecord()) {
-                object[] rowValues = this.Values;
-                rows.Add(rowValues);
+                rows.Add(this.Values);
             }
             dt.EndLoadData();
             return dt;

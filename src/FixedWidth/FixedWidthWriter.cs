@@ -313,7 +313,7 @@ namespace DataStreamParser.FixedWidth {
                 // aligned with padding '0', "42" becomes "00042".
                 if (content.Length > column.width) {
                     content = content.Substring(0, column.width);
-                } else if ((column.alignment != TextAlignment.Left)) {
+                } else if (column.alignment != TextAlignment.Left) {
                     content = content.PadLeft(column.width, column.paddingChar);
                 } else {
                     content = content.PadRight(column.width, column.paddingChar);

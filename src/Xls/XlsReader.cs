@@ -9,7 +9,7 @@ namespace DataStreamParser.Xls
         public XlsReader(string fileName)
             : base(fileName)
         {
-            using (var dataStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 4096))
+            using (var dataStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, StaticSettings.MaxFileBufferSize))
             {
                 wkBook = new Workbook(dataStream);
                 Reset();

@@ -15,7 +15,7 @@ namespace DataStreamParser.Xlsx
 		public XlsxReader(string fileName)
 			: base(fileName)
 		{
-			using (var dataStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 4096))
+			using (var dataStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, StaticSettings.MaxFileBufferSize))
 			{
 				wkBook = new Workbook(dataStream);
 				Reset();

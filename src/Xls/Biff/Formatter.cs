@@ -12,7 +12,7 @@ namespace DataStreamParser.Xls.Biff
         {
             try
             {
-                int formatIndex = (int)(globals.XF[xfIndex] as XF).FormatIndex;
+                int formatIndex = (globals.XF[xfIndex] as XF).FormatIndex;
                 Format format = globals.Formats[formatIndex] as Format;
 
                 bool isDate;

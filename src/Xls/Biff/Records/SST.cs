@@ -123,7 +123,7 @@ namespace DataStreamParser.Xls.Biff.Records
 						Continue cont = continues[++contpos] as Continue;
 						limit = cont.Offset + cont.Size;
 						pos = cont.Offset;
-						grbit = (Option) ( (byte)grbit & (byte)0xFE | data[pos++] );
+						grbit = (Option) ( (byte)grbit & 0xFE | data[pos++] );
 					}
 				}
                         
