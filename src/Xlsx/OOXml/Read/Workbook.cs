@@ -192,10 +192,10 @@ namespace DataStreamParser.Xlsx.OOXml.Read
                         sheetList.Add(sheetInfo);
                     }
 
-                    var workbook = doc.SelectSingleNode(@"/*[local-name(.)='workbook']
+                    var workbookPr = doc.SelectSingleNode(@"/*[local-name(.)='workbook']
 					/*[local-name(.)='workbookPr']");
 
-                    if (workbook != null && workbook.Attributes["date1904"] != null && XmlConvert.ToBoolean(workbook.Attributes["date1904"].Value))
+                    if (workbookPr != null && workbookPr.Attributes["date1904"] != null && XmlConvert.ToBoolean(workbookPr.Attributes["date1904"].Value))
                     {
                         Use1904 = true;
                     }
